@@ -246,7 +246,7 @@ namespace CN_AllInOne
                     var m = methods[i];
                     if (m.Name != "Label" && m.Name != "Button" && m.Name != "Box" && m.Name != "Window"
                         && m.Name != "Toggle" && m.Name != "RepeatButton" && m.Name != "Toolbar"
-                        && m.Name != "SelectionGrid" && m.Name != "TextArea" && m.Name != "TextField")
+                        && m.Name != "SelectionGrid")
                         continue;
                     var ps = m.GetParameters();
                     bool hasString = false, hasContent = false;
@@ -411,14 +411,12 @@ namespace CN_AllInOne
                     // Skips a template whose regex captured fewer groups than its key had
                     // placeholders.
                     if (m.Groups.Count - 1 < varCount) continue;
-                    int gi = 1;
-                    // Placeholders in the value are filled in order of appearance, not by their
-                    // number. For the value "{1} of {0}", "{1}" gets group 1 and "{0}" gets group
-                    // 2.
-                    string result = Regex.Replace(template, @"\{\d+\}", delegate(Match ph)
+                    // Placeholders in the value are filled by their number. For the value
+                    // "{1} of {0}", "{1}" gets group 2 and "{0}" gets group 1.
+                    string result = Regex.Replace(template, @"\{(\d+)\}", delegate(Match ph)
                     {
+                        int gi = int.Parse(ph.Groups[1].Value) + 1;
                         string arg = gi <= varCount ? m.Groups[gi].Value : "";
-                        gi++;
                         // A captured value that is itself a marker like "{3}" is shown as "0".
                         if (arg.Length >= 3 && arg[0] == '{' && arg[arg.Length - 1] == '}')
                         {

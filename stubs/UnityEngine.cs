@@ -86,6 +86,10 @@ namespace UnityEngine
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Label(Rect position, GUIContent content) => style.Draw(position, content, false, false, false, false);
+
+        /// <summary>Returns the field's content, as edited by the user.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string TextField(Rect position, string text) => text;
     }
 
     public static class GUILayout

@@ -80,6 +80,7 @@ namespace CN_AllInOne.Tests
             });
             Assert.Equal(3, drawn.Split('\n').Count(line => line.StartsWith("[GUI] 铁剑")));
             Assert.NotNull(GUI.skin.font);
+            Assert.Equal("Iron Sword", GUI.TextField(new Rect(), "Iron Sword"));
         }
 
         [Fact]
@@ -98,7 +99,7 @@ namespace CN_AllInOne.Tests
         [InlineData("READY  ？", "准备好了？")]
         [InlineData("Iron Sword x3", "铁剑 x3")]
         [InlineData("Gain 12 gold, 3.5 per turn", "每回合3.5金币，立即获得12金币")]
-        [InlineData("Iron Rune of Fire", "Iron的火焰符文")]
+        [InlineData("Iron Rune of Fire", "火焰的Iron符文")]
         [InlineData("Fire Damage: 10 / Mystery", "火焰伤害: 10 / Mystery")]
         [InlineData("Deal {0} damage", "造成0点伤害")]
         public void LookupRulesTranslate(string english, string chinese)
