@@ -160,10 +160,10 @@ namespace CN_AllInOne
         {
             // This is the text setter, so the postfix runs after every assignment and reads the
             // stored value back.
-            var getter = typeof(TMP_Text).GetProperty("text").GetSetMethod();
+            var setter = typeof(TMP_Text).GetProperty("text").GetSetMethod();
             var postfix = typeof(AllInOnePatchPlugin).GetMethod("PatchTMPTextPostfix",
                 BindingFlags.NonPublic | BindingFlags.Static);
-            harmony.Patch(getter, postfix: new HarmonyMethod(postfix));
+            harmony.Patch(setter, postfix: new HarmonyMethod(postfix));
         }
 
         void PatchTMPTextSetText()
@@ -187,10 +187,10 @@ namespace CN_AllInOne
 
         void PatchUnityText()
         {
-            var getter = typeof(UnityEngine.UI.Text).GetProperty("text").GetSetMethod();
+            var setter = typeof(UnityEngine.UI.Text).GetProperty("text").GetSetMethod();
             var postfix = typeof(AllInOnePatchPlugin).GetMethod("PatchUnityTextPostfix",
                 BindingFlags.NonPublic | BindingFlags.Static);
-            harmony.Patch(getter, postfix: new HarmonyMethod(postfix));
+            harmony.Patch(setter, postfix: new HarmonyMethod(postfix));
         }
 
         void PatchImGui()
