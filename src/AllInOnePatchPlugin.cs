@@ -401,10 +401,10 @@ namespace CN_AllInOne
             try
             {
                 if (RegexTemplates.Count == 0) return null;
-                string pattern = Regex.Replace(text, @"\s+", "");
+                string compact = Regex.Replace(text, @"\s+", "");
                 for (int i = 0; i < RegexTemplates.Count; i++)
                 {
-                    Match m = RegexTemplates[i].Key.Match(pattern);
+                    Match m = RegexTemplates[i].Key.Match(compact);
                     if (!m.Success) continue;
                     string template = RegexTemplates[i].Value;
                     int varCount = RegexTemplateVarCount[i];
@@ -463,9 +463,9 @@ namespace CN_AllInOne
                 }
                 sb.Append(text, last, text.Length - last);
 
-                string padded = NormTemplate(sb.ToString());
+                string key = NormTemplate(sb.ToString());
                 string cn;
-                if (!TemplateDict.TryGetValue(padded, out cn)) return null;
+                if (!TemplateDict.TryGetValue(key, out cn)) return null;
 
                 for (int i = 0; i < matched.Count; i++)
                 {
