@@ -507,11 +507,11 @@ namespace CN_AllInOne
                     if (trimmed == "·" || trimmed == ":" || trimmed == "：" || trimmed == "-"
                         || trimmed == "|" || trimmed == "/")
                         continue;
-                    string h;
-                    if (Translations.TryGetValue(trimmed, out h) || NormDict.TryGetValue(Norm(trimmed), out h))
+                    string cn;
+                    if (Translations.TryGetValue(trimmed, out cn) || NormDict.TryGetValue(Norm(trimmed), out cn))
                     {
                         // Replacing only the trimmed text keeps the surrounding spaces.
-                        parts[i] = p.Replace(trimmed, h);
+                        parts[i] = p.Replace(trimmed, cn);
                         any = true;
                     }
                 }
@@ -549,10 +549,10 @@ namespace CN_AllInOne
                 string baseText = m.Groups[1].Value.Trim();
                 string count = m.Groups[2].Value;
                 if (baseText.Length < 2) return null;
-                string h;
+                string cn;
                 // The value is used as stored, without CleanPlaceholders.
-                if (Translations.TryGetValue(baseText, out h)) return h + " x" + count;
-                if (NormDict.TryGetValue(Norm(baseText), out h)) return h + " x" + count;
+                if (Translations.TryGetValue(baseText, out cn)) return cn + " x" + count;
+                if (NormDict.TryGetValue(Norm(baseText), out cn)) return cn + " x" + count;
                 return null;
             }
             catch { return null; }
